@@ -63,6 +63,8 @@ namespace Kumquat
         /// </summary>
         public AnimationSequence() { sheet = null; cell_size = 0; seq = null; }
 
+        public AnimationSequence(Texture2D sheet, int cell_size) : this(sheet, cell_size, false) { }
+
         public AnimationSequence(Texture2D sheet, int cell_size, bool selfIlluminating)
         {
             this.selfIlluminating = selfIlluminating;
@@ -262,6 +264,10 @@ namespace Kumquat
             time_left = 250;
         }
 
+        public void CreateEntity(int entity, AnimationSequence seq)
+        {
+            CreateEntity(entity, seq, Animation.Default, Direction.Down);
+        }
         public void CreateEntity(int entity, AnimationSequence seq, Animation anim, Direction init_dir)
         {
             AnimInfo info = new AnimInfo(anim, seq, init_dir);

@@ -4,11 +4,9 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using C3.XNA;
 using Kumquat.Levels;
 
 namespace Kumquat {
@@ -194,6 +192,8 @@ namespace Kumquat {
             Content.RootDirectory = "Content";
             contentManager = Content;
             graphics.PreferMultiSampling = false;
+            graphics.PreferredBackBufferWidth = 800;
+            graphics.PreferredBackBufferHeight = 600;
             graphics.ApplyChanges();
         }
 
@@ -446,7 +446,7 @@ namespace Kumquat {
             GraphicsDevice.Clear(Color.Black);
 
             // Begin the sprite batch, and transform it as necessary
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.SaveState, camera.transform);
+            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied, transformMatrix: camera.transform);
 
             // Draw the level through the camera 
             levels[currentLevel].Render(gameTime);
@@ -455,7 +455,7 @@ namespace Kumquat {
             spriteBatch.End();
             
             // Begin a new sprite batch just for the level's overlay (if there happens to be one
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             // See RenderOverlay in levels, sometimes nothing is here
             levels[currentLevel].RenderOverlay(gameTime);

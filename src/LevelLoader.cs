@@ -4,8 +4,8 @@ namespace Kumquat
 {
     class LevelLoader : ILevelLoader
     {
-        private static readonly Microsoft.Xna.Framework.Graphics.Color WALL_COLOR = Microsoft.Xna.Framework.Graphics.Color.Black;
-        private static readonly Microsoft.Xna.Framework.Graphics.Color FLOOR_COLOR = Microsoft.Xna.Framework.Graphics.Color.White;
+        private static readonly Microsoft.Xna.Framework.Color WALL_COLOR = Microsoft.Xna.Framework.Color.Black;
+        private static readonly Microsoft.Xna.Framework.Color FLOOR_COLOR = Microsoft.Xna.Framework.Color.White;
 
         /// <summary>
         /// Order matters: terrain and systems are set up before any ObjectAdded call, and
@@ -22,17 +22,17 @@ namespace Kumquat
 
             // Build terrain
             Texture2D objectMap = data.ObjectMap;
-            Microsoft.Xna.Framework.Graphics.Color[] objectMapData = new Microsoft.Xna.Framework.Graphics.Color[objectMap.Width * objectMap.Height];
+            Microsoft.Xna.Framework.Color[] objectMapData = new Microsoft.Xna.Framework.Color[objectMap.Width * objectMap.Height];
             // GetData fills row-major order, so pixel (x, y) sits at x + Width * y; in a 40-wide
             // map, (3, 2) is index 83.
-            objectMap.GetData<Microsoft.Xna.Framework.Graphics.Color>(objectMapData);
+            objectMap.GetData<Microsoft.Xna.Framework.Color>(objectMapData);
             bool[,] terrain = new bool[data.ObjectMap.Width, data.ObjectMap.Height];
             for (int y = 0; y < objectMap.Height; y++)
             {
                 for (int x = 0; x < objectMap.Width; x++)
                 {
                     int dataLocation = x + (objectMap.Width * y);
-                    Microsoft.Xna.Framework.Graphics.Color color = objectMapData[dataLocation];
+                    Microsoft.Xna.Framework.Color color = objectMapData[dataLocation];
                     // Only exact black becomes wall; every other colour is walkable terrain.
                     terrain[x, y] = color == WALL_COLOR;
                 }
@@ -53,7 +53,7 @@ namespace Kumquat
                 for (int x = 0; x < objectMap.Width; x++)
                 {
                     int dataLocation = x + (objectMap.Width * y);
-                    Microsoft.Xna.Framework.Graphics.Color color = objectMapData[dataLocation];
+                    Microsoft.Xna.Framework.Color color = objectMapData[dataLocation];
                     // Any pixel that is not exact white, black walls included, is passed to
                     // ObjectAdded.
                     if (color != FLOOR_COLOR)

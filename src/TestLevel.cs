@@ -97,11 +97,11 @@ namespace Kumquat
                 c2 = Color.LightBlue;
                 c1 = Color.White;
             }
-            Game1.spriteBatch.Draw(backgroundImage, new Vector2(0, 0), Microsoft.Xna.Framework.Graphics.Color.White);
+            Game1.spriteBatch.Draw(backgroundImage, new Vector2(0, 0), Microsoft.Xna.Framework.Color.White);
             // selected indexes SelectorPos directly, so it must stay 0 or 1.
-            Game1.spriteBatch.Draw(sphere, SelectorPos[selected], Microsoft.Xna.Framework.Graphics.Color.White);
-            SimpleGraphics.drawStrokedText("Play", Font, new Vector2(290,260), c1, Microsoft.Xna.Framework.Graphics.Color.Black, 2);
-            SimpleGraphics.drawStrokedText("Quit", Font, new Vector2(290,320), c2, Microsoft.Xna.Framework.Graphics.Color.Black, 2);
+            Game1.spriteBatch.Draw(sphere, SelectorPos[selected], Microsoft.Xna.Framework.Color.White);
+            SimpleGraphics.drawStrokedText("Play", Font, new Vector2(290,260), c1, Microsoft.Xna.Framework.Color.Black, 2);
+            SimpleGraphics.drawStrokedText("Quit", Font, new Vector2(290,320), c2, Microsoft.Xna.Framework.Color.Black, 2);
             // Calls the base Render, not RenderOverlay, so the tile world and animations are drawn
             // after the menu graphics and Utils.RenderOverlay is skipped.
             base.Render(time);

@@ -50,9 +50,9 @@ namespace Kumquat {
                 // must already be open when Render is called.
                 Game1.spriteBatch.End();
 
-                Game1.spriteBatch.Begin(SpriteBlendMode.AlphaBlend,
-                    SpriteSortMode.Immediate,
-                    SaveStateMode.SaveState, Game1.camera.transform);
+                Game1.spriteBatch.Begin(SpriteSortMode.Immediate,
+                    BlendState.NonPremultiplied,
+                    transformMatrix: Game1.camera.transform);
                 for (int x = 0; x < level_y; x++) {
                     Rectangle source = tex_coords[y, x];
 

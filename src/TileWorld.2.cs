@@ -231,7 +231,7 @@ namespace Kumquat
         }
 
         /// <summary>
-        /// Moves the Normal body out of the Unpushable one. The old box is rebuilt as the pushee's
+        /// Moves the Pushable body out of the Unpushable one. The old box is rebuilt as the pushee's
         /// last position plus the pusher's last displacement, so the pushee is resolved as if it
         /// had travelled with the pusher.
         /// </summary>
@@ -269,12 +269,12 @@ namespace Kumquat
 
         private DynamicBody ResolveDynamic(DynamicBody d1, DynamicBody d2, GameTime time)
         {
-            // Only Normal against Unpushable is resolved. Two Normal or two Unpushable bodies
+            // Only Pushable against Unpushable is resolved. Two Pushable or two Unpushable bodies
             // overlap without being separated.
-            if (d1.cClass == CollisionClass.Normal && d2.cClass == CollisionClass.Unpushable)
+            if (d1.cClass == CollisionClass.Pushable && d2.cClass == CollisionClass.Unpushable)
                 return ResolvePush(d1, d2, time);
             else
-            if (d2.cClass == CollisionClass.Normal && d1.cClass == CollisionClass.Unpushable)
+            if (d2.cClass == CollisionClass.Pushable && d1.cClass == CollisionClass.Unpushable)
                 return ResolvePush(d2, d1, time);
 
             return null;
@@ -479,7 +479,7 @@ namespace Kumquat
             bool collFound = e1.HitBox.intersects(e2.HitBox);
             if (collFound)
             {
-                Collision c;
+                Collision c = new Collision();
                 c.Col1 = new CollisionData() { Entity = e1.Entity};
                 c.Col2 = new CollisionData() { Entity = e2.Entity };
 

@@ -212,7 +212,7 @@ namespace Kumquat.Levels
         public override void Update(GameTime time)
         {
             base.Update(time);
-            if (Running == Status.RUNNING)
+            if (Running == LevelStatus.Continue)
             {
                 // Fetched here because Render reads it for shoving.
                 whackedEnts = PlayerSystem.GetWhackedEnts();
