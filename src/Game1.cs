@@ -26,12 +26,12 @@ namespace Kumquat {
         private CutScene cutScene5;
 
         private string[] levelMusic = { 
-                                        "music/puzzlerobot",
-                                        "music/slowrobot",
-                                        "music/notbeestruction",
-                                        "music/dreamsequence",
-                                        "music/puzzlerobot",
-                                        "music/evilrobots"
+                                        "Music/puzzlerobot",
+                                        "Music/slowrobot",
+                                        "Music/notbeestruction",
+                                        "Music/dreamsequence",
+                                        "Music/puzzlerobot",
+                                        "Music/evilrobots"
                                       };
         private Level[] levels = { 
                                      new TestLevel(),
