@@ -201,11 +201,6 @@ namespace Kumquat {
 
         protected void NextLevel(int num) {
             currentLevel = num;
-            // The cutscene is built from the incoming number before it is wrapped, so num 6 (one
-            // past the last level) still selects the ending scene instead of becoming level 0's
-            // scene.
-            CutScene cs = initCutScene(num); // must init cutscene BEFORE level since the levels need a cutscene object to pass in ref to cutscene
-         
             // Past the last level, every level object is rebuilt and loaded again so the game
             // restarts from level 0 in a fresh state.
             if(currentLevel >= levels.Count())
@@ -213,6 +208,11 @@ namespace Kumquat {
                 CreateLevels();
                 currentLevel = 0;
             }
+
+            // The cutscene is built from the incoming number, so num 6 (one past the last level)
+            // still selects the ending scene instead of becoming level 0's scene. It is built after
+            // the levels are rebuilt, so it hands its dialog to the Utils of the new level 0.
+            CutScene cs = initCutScene(num); // must init cutscene BEFORE level since the levels need a cutscene object to pass in ref to cutscene
 
             Level level = levels[currentLevel];
                 
@@ -278,8 +278,7 @@ namespace Kumquat {
                     string[] data = CutScene.makeDialogData(endingText[i], endingAvatars[i]);
                     dialogs.Add(data);
                 }
-                // The ending uses level 0's Utils because currentLevel may already be past the
-                // last index here.
+                // The ending plays over level 0, the menu that NextLevel has just rebuilt.
                 CutScene ending = new CutScene(endingImages.ToList(), dialogs, levels.ElementAt(0).Utils, "Music/dreamsequence");
                 return ending;
             }

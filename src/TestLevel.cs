@@ -102,9 +102,10 @@ namespace Kumquat
             Game1.spriteBatch.Draw(sphere, SelectorPos[selected], Microsoft.Xna.Framework.Color.White);
             SimpleGraphics.drawStrokedText("Play", Font, new Vector2(290,260), c1, Microsoft.Xna.Framework.Color.Black, 2);
             SimpleGraphics.drawStrokedText("Quit", Font, new Vector2(290,320), c2, Microsoft.Xna.Framework.Color.Black, 2);
-            // Calls the base Render, not RenderOverlay, so the tile world and animations are drawn
-            // after the menu graphics and Utils.RenderOverlay is skipped.
+            // Calls the base Render, so the tile world and animations are drawn after the menu
+            // graphics; the cutscene and dialog of Utils.RenderOverlay go on top of them all.
             base.Render(time);
+            Utils.RenderOverlay(time);
         }
     }
 }
