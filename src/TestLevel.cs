@@ -102,10 +102,11 @@ namespace Kumquat
             Game1.spriteBatch.Draw(sphere, SelectorPos[selected], Microsoft.Xna.Framework.Color.White);
             SimpleGraphics.drawStrokedText("Play", Font, new Vector2(290,260), c1, Microsoft.Xna.Framework.Color.Black, 2);
             SimpleGraphics.drawStrokedText("Quit", Font, new Vector2(290,320), c2, Microsoft.Xna.Framework.Color.Black, 2);
-            // Calls the base Render, so the tile world and animations are drawn after the menu
-            // graphics; the cutscene and dialog of Utils.RenderOverlay go on top of them all.
-            base.Render(time);
+            // The cutscene and dialog of Utils.RenderOverlay go over the menu graphics. They come
+            // before the base Render, whose tile renderer restarts the batch with the camera
+            // transform; the tile world and animations are then drawn after them.
             Utils.RenderOverlay(time);
+            base.Render(time);
         }
     }
 }
