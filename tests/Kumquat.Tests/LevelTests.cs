@@ -66,9 +66,10 @@ namespace Kumquat.Tests
 
             var patrol = level.Utils.getPatrols().Single();
             Func<Vector2> robot = () => level.TileWorld.GetPosition(patrol.Ent);
-            Assert.True(g.Until(() => patrol.NextCheckpoint == 0 && robot().X > 9.8f, 5));
-            Assert.Equal(9, robot().Y, 0.01);
-            Assert.True(g.Until(() => robot().X < 9, 1));
+            Vector2 near = patrol.Checkpoints[0], far = patrol.Checkpoints[1];
+            Assert.NotEqual(near, far);
+            Assert.True(g.Until(() => patrol.NextCheckpoint == 0 && Vector2.Distance(robot(), far) < 0.2f, 5));
+            Assert.True(g.Until(() => Vector2.Distance(robot(), near) < 0.2f, 5));
         });
 
         [Fact]
