@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework;
@@ -10,8 +11,11 @@ namespace Kumquat.Tests
 {
     /// <summary>
     /// The one Game1 of the test run, on a thread of its own (its GL context is bound to it),
-    /// driven by Game.RunOneFrame and Game.Tick. Keys are pressed through MonoGame's own
-    /// keyboard state.
+    /// driven by Game.RunOneFrame and Game.Tick at the game's own fixed time step (1/60 s an
+    /// Update, as Program.Main runs it). The machine's clock is kept out: the game's stopwatch
+    /// is replaced by a stopped one and each Step hands Tick exactly one step of time, so game
+    /// time is the same on every machine and under any load. Keys are pressed through
+    /// MonoGame's own keyboard state.
     /// </summary>
     public class Play : Game1
     {
@@ -35,9 +39,10 @@ namespace Kumquat.Tests
                     Run(() =>
                     {
                         game = new Play();
-                        game.IsFixedTimeStep = false;
                         game.InactiveSleepTime = TimeSpan.Zero;
                         game.RunOneFrame();
+                        GameField("_gameTimer").SetValue(game, new Stopwatch());
+                        GameField("_previousTicks").SetValue(game, 0L);
                         typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { keys });
                     });
                 }
@@ -52,6 +57,16 @@ namespace Kumquat.Tests
             work.Add(() => { try { body(); } catch (Exception e) { error = e; } finally { done.Set(); } });
             done.Wait();
             if (error != null) throw new Exception(error.Message, error);
+        }
+
+        static FieldInfo GameField(string name) => typeof(Game).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+        static readonly FieldInfo accumulated = GameField("_accumulatedElapsedTime");
+
+        /// <summary>One Tick with exactly one fixed step of game time: one Update, one Draw.</summary>
+        void Step()
+        {
+            accumulated.SetValue(this, TargetElapsedTime);
+            Tick();
         }
 
         protected override void Update(GameTime gameTime)
@@ -70,7 +85,7 @@ namespace Kumquat.Tests
         {
             keys.Clear(); keys.AddRange(k);
             releaseAfterUpdate = true;
-            Tick();
+            Step();
             releaseAfterUpdate = false;
             keys.Clear();
         }
@@ -87,7 +102,7 @@ namespace Kumquat.Tests
             keys.Clear(); keys.AddRange(k);
             var end = Time + TimeSpan.FromSeconds(seconds);
             bool ok = false;
-            while (Time < end && !(ok = done())) Tick();
+            while (Time < end && !(ok = done())) Step();
             keys.Clear();
             return ok;
         }
