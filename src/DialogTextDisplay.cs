@@ -127,13 +127,8 @@ namespace Kumquat
             }
             catch
             {
-                // A failed avatar load falls back to the "ERROR" texture only if a name was given;
-                // an empty name leaves avatar null, which render and the wrapping width do not
-                // allow for.
-                if (!(String.IsNullOrEmpty(avatar)))
-                {
-                    this.avatar = Game1.contentManager.Load<Texture2D>("ERROR");
-                }
+                // A failed avatar load, an empty name included, falls back to the "ERROR" texture.
+                this.avatar = Game1.contentManager.Load<Texture2D>("ERROR");
             }
         }
 
@@ -192,10 +187,11 @@ namespace Kumquat
             displayTimer.increment(delta);
             if (displayTimer.hasTriggered())
             {
-                // When the timer fires, one character is added plus one more per whole millisecond
-                // of overshoot past the trigger time, so a slow frame catches up instead of losing
+                // When the timer fires, one character is added plus one more per whole display step
+                // of overshoot past the trigger time (a step of at least a millisecond, so a rate
+                // of 0 adds one per millisecond), so a slow frame catches up instead of losing
                 // characters.
-                currentChar += (int)(1000 * (displayTimer.getCurrentTime() - displayTimer.triggerTime)) + 1;                
+                currentChar += (int)((displayTimer.getCurrentTime() - displayTimer.triggerTime) / Math.Max(displayTimer.triggerTime, 0.001f)) + 1;
                 displayTimer.reset();
             }
             // The end of a line is detected one step after its last character, so the full line,

@@ -21,15 +21,16 @@ namespace Kumquat
         public List<Vector2> Checkpoints { get; set; }
 
         /// <summary>
-        /// Checkpoints must be non-empty. Standing exactly on a checkpoint makes Normalize yield
-        /// NaN components.
+        /// Checkpoints must be non-empty. Standing exactly on a checkpoint gives no velocity for
+        /// that frame.
         /// </summary>
         public void Update(GameTime time, TileWorld world)
         {
             Vector2 curPos = world.GetPosition(Ent);
             Vector2 dest = Checkpoints[NextCheckpoint];
             Vector2 dir = dest - curPos;
-            dir.Normalize();
+            if (dir != Vector2.Zero)
+                dir.Normalize();
             world.SetVelocity(Ent, dir * Speed);
 
             // if close, move to next checkpoint

@@ -70,8 +70,8 @@ namespace Kumquat
 
       
 
-                // Restarts any instance that is not playing, so a looped sound stopped elsewhere
-                // comes back on the next Update.
+                // Restarts any instance that is not playing, so a looped sound stopped other than
+                // by Stop comes back on the next Update.
                 if(l.sfx.State != Microsoft.Xna.Framework.Audio.SoundState.Playing)
                     l.sfx.Play();
 
@@ -84,6 +84,7 @@ namespace Kumquat
             {
                 l.sfx.Stop();
             }
+            looping.Clear();
         }
 
         public void PlaySFX(SoundFX id)

@@ -58,8 +58,9 @@ namespace Kumquat {
 
                     // Make sure the source is valid
                     if (source.Height > 0) {
-                        // Find top left corner of the cell of the screen we would like to draw to
-                        Vector2 dpos = new Vector2(y * tile_dim, (x + 1) * tile_dim);
+                        // Find top left corner of the cell of the screen we would like to draw to,
+                        // one row down from the offset as the sprites are drawn (at pos.Y + 1)
+                        Vector2 dpos = top_left_corner + new Vector2(y * tile_dim, (x + 1) * tile_dim);
                         Rectangle destination = new Rectangle((int) dpos.X, (int) dpos.Y, tile_dim, tile_dim);
                         
                         Game1.spriteBatch.Draw(tile_sheet, destination, source, Color.White, 0, Vector2.Zero, SpriteEffects.None, 1f);

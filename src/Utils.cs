@@ -135,8 +135,8 @@ namespace Kumquat
                     StopDialogText();
                 }
 
-                //speed text upon ENTER
-                if (state.IsKeyDown(Keys.Enter))
+                //speed text upon ENTER, unless the dialog has just closed
+                if (dialog != null && state.IsKeyDown(Keys.Enter))
                 {
                     dialog.setDisplayRate(0f);
                 }

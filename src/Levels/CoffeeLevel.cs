@@ -117,16 +117,19 @@ namespace Kumquat.Levels {
 		}
 
 		/// <summary>
-		/// Returns the cells of the same path that share an edge with cell (Manhattan distance
-		/// exactly 1); diagonal neighbours are not counted.
+		/// Returns the cells of the same path, and the crossings of any path (a crossing has the
+		/// colour of only one of the two paths through it), that share an edge with cell
+		/// (Manhattan distance exactly 1); diagonal neighbours are not counted.
 		/// </summary>
 		private IEnumerable<Cell> FilterAdjacent(IDictionary<Cell,CoffeeType> path, Cell cell) {
 			var adj = new List<Cell>();
-			foreach (var kv in path) {
-				int dx = Math.Abs(kv.Key.X - cell.X);
-				int dy = Math.Abs(kv.Key.Y - cell.Y);
-				if (dx + dy == 1) {
-					adj.Add(kv.Key);
+			foreach (var other in paths) {
+				foreach (var kv in other) {
+					int dx = Math.Abs(kv.Key.X - cell.X);
+					int dy = Math.Abs(kv.Key.Y - cell.Y);
+					if (dx + dy == 1 && (other == path || kv.Value == CoffeeType.HorzCross || kv.Value == CoffeeType.VertCross)) {
+						adj.Add(kv.Key);
+					}
 				}
 			}
 			
@@ -152,9 +155,9 @@ namespace Kumquat.Levels {
 							break;
 							
 						case CoffeeType.Stream:
-							// A stream tile must have exactly two neighbours in its own path: a
-							// third makes adj[ind++] overflow the array, and fewer leaves default
-							// (0,0) cells that are read as offsets.
+							// A stream tile must have exactly two neighbours, in its own path or
+							// crossings: a third makes adj[ind++] overflow the array, and fewer
+							// leaves default (0,0) cells that are read as offsets.
 							var adj = new Cell[2];
 							int ind = 0;
 							foreach (var cell in FilterAdjacent(path, kv.Key)) {

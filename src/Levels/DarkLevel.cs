@@ -119,8 +119,10 @@ namespace Kumquat.Levels
                 if (whacks.Contains(grad))
                 {
                     // Hitting the grad student shows the line at the current index, which is the
-                    // first line after a rewind.
-                    Utils.StartDialogText(dialogs[currentDialog], "Avatars/gradstudent");
+                    // first line after a rewind, with its speaker's avatar; the next line waits its
+                    // full second after it.
+                    Utils.StartDialogText(dialogs[currentDialog], currentDialog % 2 == 0 ? "Avatars/gradstudent" : "Avatars/dave");
+                    nextDialog.reset();
                 }
 
                 if (whacks.Contains(robot))
@@ -153,10 +155,9 @@ namespace Kumquat.Levels
             else
                 AnimationSystem.Render(time);
 
-            // Dark overlay of alpha 200 is drawn around the camera position; width and height grow
-            // with the camera offset times 32.
+            // Dark overlay of alpha 200 is drawn 1000 pixels each way around the camera position.
             if(!lightsOn)
-                SimpleGraphics.fillRect(new Rectangle(-1000+(int)Game1.camera.pos.X, -1000+(int)Game1.camera.pos.Y, 1000 + (int)Game1.camera.pos.X*32, 1000 + (int)Game1.camera.pos.Y*32), new Color(0,0,0,200));
+                SimpleGraphics.fillRect(new Rectangle(-1000+(int)Game1.camera.pos.X, -1000+(int)Game1.camera.pos.Y, 2000, 2000), new Color(0,0,0,200));
         }
 
         /// <summary>

@@ -84,10 +84,12 @@ namespace Kumquat.Levels
                 }
             }
             playerWhacks = Utils.GetWhacks();
-            // Striking the grad entity shows the current line again.
+            // Striking the grad entity shows the current line again, and the next line waits its
+            // full second after it.
             if (playerWhacks != null && playerWhacks.Contains(grad))
             {
                 Utils.StartDialogText(dialogs[currentDialog], "ERROR");
+                nextDialog.reset();
             }
         }
 

@@ -57,7 +57,8 @@ namespace Kumquat.Tests
             g.Press(Keys.Enter);
             Assert.True(g.Until(() => g.Current.Utils.getDialog().isDone, 0.3));
 
-            g.Press(Keys.Space);
+            // Space closes it while Enter is still held.
+            g.Press(Keys.Space, Keys.Enter);
             Assert.True(cs.isDone);
             Assert.Null(g.Current.Utils.getDialog());
         });

@@ -33,6 +33,13 @@ namespace Kumquat.Tests
             g.Press(Keys.Space);
             Assert.True(g.Until(() => level.Utils.getDialog()?.Text == "Grad Student: MY ROBOTZ GOT SUM FREAKING LAZERS", 0.6));
             Assert.Equal("Avatars/gradstudent", level.Utils.getDialog().avatarAsset);
+            // Once the struck line is typed out, Dave's reply waits its full second.
+            g.Hold(0.5);
+            var line = level.Utils.getDialog();
+            Assert.True(g.Until(() => line.isDone, 5));
+            Assert.False(g.Until(() => level.Utils.getDialog() != line, 0.95));
+            Assert.True(g.Until(() => level.Utils.getDialog() != line, 0.1));
+            Assert.Equal("Avatars/dave", level.Utils.getDialog().avatarAsset);
         });
 
         [Fact]

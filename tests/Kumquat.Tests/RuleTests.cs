@@ -76,6 +76,11 @@ namespace Kumquat.Tests
             world.SetPosition(robot, new Vector2(1.05f, 1));
             patrol.Update(frame, world);
             Assert.Equal(0, patrol.NextCheckpoint);
+            // Exactly on its checkpoint the robot stands still for a frame and moves on.
+            world.SetPosition(robot, new Vector2(4, 1));
+            patrol.Update(frame, world);
+            Assert.Equal(Vector2.Zero, world.GetVelocity(robot));
+            Assert.Equal(1, patrol.NextCheckpoint);
         });
 
         [Fact]
@@ -123,6 +128,37 @@ namespace Kumquat.Tests
             // The last page scrolls the first lines away and ends on the last line.
             Assert.DoesNotContain("Dave:", shown);
             Assert.EndsWith(lines.Last().TrimEnd('\n'), shown);
+
+            // At 20 ms a frame a 50 ms rate types one character each third frame, with no burst
+            // for the 10 ms it overshoots: seven steps finish "Dave:\n", three more start a line.
+            var typed = new DialogTextDisplay("Dave:\nword word", "Avatars/dave", "Default", 30, 450, 500, 125, 0.05f);
+            for (int i = 0; i < 30; i++) typed.update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
+            Assert.Equal("Dave:\nwor", Play.Get<string>(typed, "toDisplay"));
+
+            // An empty avatar name shows the ERROR texture.
+            var blank = new DialogTextDisplay("Hi", "", "Default", 30, 450, 500, 125, 0.05f);
+            blank.update(frame);
+            Assert.Same(Game1.contentManager.Load<Texture2D>("ERROR"), Play.Get<Texture2D>(blank, "avatar"));
+        });
+
+        [Fact]
+        public void CoffeeStreamBesideACrossingOfAnotherPathTurnsTowardIt() => Play.Run(g =>
+        {
+            // Path 1 runs from its pot at (0,1) right, turns down at (2,1) through path 0's
+            // crossing at (2,2) to its pot at (2,4); path 0 runs along row 2.
+            Color o = Color.White, pot0 = new Color(234, 247, 32), s0 = new Color(74, 233, 74), cross0 = new Color(0, 35, 215),
+                pot1 = new Color(234, 247, 33), s1 = new Color(247, 32, 67);
+            var map = new Texture2D(Game1.graphicsDevice, 5, 5);
+            map.SetData(new[] { o, o, o, o, o,  pot1, s1, s1, o, o,  pot0, s0, cross0, s0, pot0,  o, o, s1, o, o,  o, o, pot1, o, o });
+            var level = new CoffeeLevel();
+            new LevelLoader().LoadLevel(new LevelData
+            {
+                Level = level, ObjectMap = map, RenderMap = map, TileSheet = map,
+                CellDictionary = new Dictionary<Color, Cell>(),
+            });
+            var sprites = Play.Get<Dictionary<int, AnimInfo>>(level.AnimationSystem, "entity_map");
+            int turn = sprites.Keys.Single(e => level.TileWorld.GetPosition(e) == new Vector2(2, 1));
+            Assert.Same(Play.Get<AnimationSequence>(level, "corner_tr"), sprites[turn].anim_seq);
         });
 
         class Recorder : Level
