@@ -253,10 +253,9 @@ namespace Kumquat
         {
             int[] window = new int[2];
             window[1] = currentLine;
-            // The window spans from up to maxLinesPerPage lines before the current one through the
-            // current line itself, so up to maxLinesPerPage + 1 lines are drawn as the text
-            // scrolls.
-            window[0] = Math.Max(0, currentLine - maxLinesPerPage);
+            // The window spans the current line and up to maxLinesPerPage - 1 lines before it, so
+            // at most maxLinesPerPage lines are drawn as the text scrolls.
+            window[0] = Math.Max(0, currentLine - maxLinesPerPage + 1);
             return window;
         }
 

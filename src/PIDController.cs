@@ -63,13 +63,10 @@ namespace Kumquat
             return kP*error + kD*deltaError + kI*sumError;
         }
 
-        /// <summary>
-        /// lastError is not cleared, so the first call after a reset still computes its derivative
-        /// against the old error.
-        /// </summary>
         public void reset()
         {
             deltaError = Vector2.Zero;
+            lastError = Vector2.Zero;
             sumError = Vector2.Zero;
             error = Vector2.Zero;
         }

@@ -35,7 +35,7 @@ namespace Kumquat
 
         /// <summary>
         /// Stretches the one-pixel texture to the line length and rotates it by the line's angle.
-        /// Offsetting the start by half the width along the direction moves the thick strip.
+        /// Offsetting the start by half the width across the direction centres the thick strip.
         /// </summary>
         public static void drawLine(Vector2 point1, Vector2 point2, Color lineColor, int width)
         {
@@ -49,8 +49,8 @@ namespace Kumquat
             angle = rectangularToPolar(direction).Y;
             Vector2 pos = point1;
 
-            Game1.spriteBatch.Draw(pixel,new Rectangle((int)pos.X + (int) (Math.Cos(angle) * width) / 2, (int)pos.Y +
-                (int)((width) * Math.Sin(angle)) / 2, (int)length , width), new Rectangle(0, 0,
+            Game1.spriteBatch.Draw(pixel,new Rectangle((int)pos.X + (int) (Math.Sin(angle) * width) / 2, (int)pos.Y -
+                (int)((width) * Math.Cos(angle)) / 2, (int)length , width), new Rectangle(0, 0,
                 1, 1), lineColor, (float)angle, Vector2.Zero, SpriteEffects.None, 0);
         }
 

@@ -131,10 +131,10 @@ namespace Kumquat.Levels {
                             break;
                             case ObjType.Checkpoint:
                             // With checkpointNum 2, checkpoints 2 and higher count but 0 and 1 do
-                            // not, so going back never moves the respawn point backwards. Each
-                            // accepted touch adds only one, whatever the index.
+                            // not, so going back never moves the respawn point backwards. An
+                            // accepted touch sets the count one past the checkpoint's index.
                             if (checkpointNum <= obj.data) {
-                                checkpointNum++;
+                                checkpointNum = obj.data + 1;
                                 lastCheckpoint = TileWorld.GetPosition(ent);
                             }
                             break;

@@ -262,13 +262,13 @@ namespace Kumquat.Levels
 
                     if (checkpoints.TryGetValue(other, out chkpnt))
                     {
-                        // Each frame of contact with a checkpoint whose index is at least
-                        // checkpointNum raises checkpointNum by one and moves the respawn point
-                        // there. Standing on index 2 from the start takes it 0, 1, 2, 3 over three
-                        // frames. After that, checkpoints 0 to 2 no longer move the respawn point.
+                        // Contact with a checkpoint whose index is at least checkpointNum sets
+                        // checkpointNum one past it and moves the respawn point there. Standing on
+                        // index 2 from the start takes it to 3, after which checkpoints 0 to 2 no
+                        // longer move the respawn point.
                         if (checkpointNum <= chkpnt)
                         {
-                            checkpointNum++;
+                            checkpointNum = chkpnt + 1;
                             lastCheckpoint = TileWorld.GetPosition(other);
                         }
                     }

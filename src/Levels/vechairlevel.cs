@@ -182,11 +182,12 @@ namespace Kumquat.Levels
                     {
                         chair_state[p.Value].respawn -= time.ElapsedGameTime.Milliseconds;
                         // The chair reappears once more than lifespan milliseconds have passed, at
-                        // base_position with its full travel distance.
+                        // base_position with its full travel distance, unturned.
                         if (chair_state[p.Value].respawn < 0)
                         {
                             TileWorld.SetPosition(p.Value, chair_state[p.Value].base_position);
                             chair_state[p.Value].dist_tl = chair_state[p.Value].despawn_dist;
+                            chair_state[p.Value].turned = false;
                             chair_state[p.Value].spawned = true;
                         }
                     }
