@@ -107,8 +107,8 @@ namespace Kumquat.Tests
             Assert.Equal(Vector2.Zero, pid.getNextVectorOutput(frame, Vector2.One, new Vector2(1.05f, 1)));
         }
 
-        static DialogTextDisplay Dialog(string text) =>
-            new DialogTextDisplay(text, "Avatars/dave", "Default", 30, 450, 500, 125, 0f);
+        static DialogTextDisplay Dialog(string text, float rate = 0f, string avatar = "Avatars/dave") =>
+            new DialogTextDisplay(text, avatar, "Default", 30, 450, 500, 125, rate);
 
         [Fact]
         public void DialogWrapsBesideTheAvatarWithoutSplittingWordsAndPages() => Play.Run(g =>
@@ -131,15 +131,23 @@ namespace Kumquat.Tests
 
             // At 20 ms a frame a 50 ms rate types one character each third frame, with no burst
             // for the 10 ms it overshoots: seven steps finish "Dave:\n", three more start a line.
-            var typed = new DialogTextDisplay("Dave:\nword word", "Avatars/dave", "Default", 30, 450, 500, 125, 0.05f);
+            var typed = Dialog("Dave:\nword word", 0.05f);
             for (int i = 0; i < 30; i++) typed.update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
             Assert.Equal("Dave:\nwor", Play.Get<string>(typed, "toDisplay"));
 
             // An empty avatar name shows the ERROR texture.
-            var blank = new DialogTextDisplay("Hi", "", "Default", 30, 450, 500, 125, 0.05f);
+            var blank = Dialog("Hi", 0.05f, "");
             blank.update(frame);
             Assert.Same(Game1.contentManager.Load<Texture2D>("ERROR"), Play.Get<Texture2D>(blank, "avatar"));
         });
+
+        /// <summary>Loads the level from one map serving as object, render and tile map.</summary>
+        static void Load(Level level, Texture2D map) =>
+            new LevelLoader().LoadLevel(new LevelData
+            {
+                Level = level, ObjectMap = map, RenderMap = map, TileSheet = map,
+                CellDictionary = new Dictionary<Color, Cell>(),
+            });
 
         [Fact]
         public void CoffeeStreamBesideACrossingOfAnotherPathTurnsTowardIt() => Play.Run(g =>
@@ -151,11 +159,7 @@ namespace Kumquat.Tests
             var map = new Texture2D(Game1.graphicsDevice, 5, 5);
             map.SetData(new[] { o, o, o, o, o,  pot1, s1, s1, o, o,  pot0, s0, cross0, s0, pot0,  o, o, s1, o, o,  o, o, pot1, o, o });
             var level = new CoffeeLevel();
-            new LevelLoader().LoadLevel(new LevelData
-            {
-                Level = level, ObjectMap = map, RenderMap = map, TileSheet = map,
-                CellDictionary = new Dictionary<Color, Cell>(),
-            });
+            Load(level, map);
             var sprites = Play.Get<Dictionary<int, AnimInfo>>(level.AnimationSystem, "entity_map");
             int turn = sprites.Keys.Single(e => level.TileWorld.GetPosition(e) == new Vector2(2, 1));
             Assert.Same(Play.Get<AnimationSequence>(level, "corner_tr"), sprites[turn].anim_seq);
@@ -173,11 +177,7 @@ namespace Kumquat.Tests
             var map = new Texture2D(Game1.graphicsDevice, 3, 2);
             map.SetData(new[] { Color.Black, Color.White, Color.Red, Color.White, Color.Lime, Color.Black });
             var level = new Recorder();
-            new LevelLoader().LoadLevel(new LevelData
-            {
-                Level = level, ObjectMap = map, RenderMap = map, TileSheet = map,
-                CellDictionary = new Dictionary<Color, Cell>(),
-            });
+            Load(level, map);
             Assert.True(level.TileWorld.isWall(0, 0) && level.TileWorld.isWall(2, 1));
             Assert.False(level.TileWorld.isWall(1, 0) || level.TileWorld.isWall(2, 0) || level.TileWorld.isWall(1, 1));
             Assert.Equal(new[] { (new Cell(0, 0), Color.Black), (new Cell(2, 0), Color.Red), (new Cell(1, 1), Color.Lime), (new Cell(2, 1), Color.Black) }, level.Objects);
