@@ -18,7 +18,7 @@ namespace Kumquat.Levels
 
         private Timer nextDialog = new Timer(1000f, Timer.MILLISECONDS);
         private int currentDialog;
-        private bool blah=false;
+        private bool hasMusicStarted=false;
         private Song backgroundmusic;
         private SoundEffect lightSound;
         private Timer lightsTimer;
@@ -54,14 +54,14 @@ namespace Kumquat.Levels
 
             // Music starts only on the first Update; the flag stays true afterwards, so the song
             // is not restarted every frame.
-            if (!blah)
+            if (!hasMusicStarted)
             {
                 MediaPlayer.Play(backgroundmusic);
                 MediaPlayer.Volume = .33f;
                 MediaPlayer.IsRepeating = true;
             }
 
-            blah = true;
+            hasMusicStarted = true;
 
             List<Collision> collisions = TileWorld.QueryCollision(player);
             foreach (Collision col in collisions)
