@@ -88,7 +88,7 @@ namespace Kumquat
             trackTarget(delta);
             // Position is floored to whole pixels before this frame's velocity is applied, so the
             // camera shows the previous frame's position.
-            camera.Position = new Vector2((float)Math.Floor((double)pos.X), (float)Math.Floor((double)pos.Y));
+            camera.Position = new Vector2((float)Math.Floor(pos.X), (float)Math.Floor(pos.Y));
 
             pos += velocity;
             currentZoom += zoomVelocity;

@@ -358,7 +358,7 @@ namespace Kumquat {
             Game1.graphicsDevice = this.GraphicsDevice;
 
             // Initialize Visitility Map
-            initVisMap(contentManager.Load<Texture2D>("swatches") as Texture2D);
+            initVisMap(contentManager.Load<Texture2D>("swatches"));
             // Levels are loaded once here, and again only after the last level wraps around.
             CreateLevels();
 

@@ -57,7 +57,7 @@ namespace Kumquat
         public static Vector2 rectangularToPolar(Vector2 other)
         {
             // Returns (length, angle in radians); e.g. (0, 1) gives (1, about 1.571).
-            return new Vector2((float)other.Length(), (float)Math.Atan2(other.Y, other.X));
+            return new Vector2(other.Length(), (float)Math.Atan2(other.Y, other.X));
         }
 
         /// <summary>

@@ -163,10 +163,10 @@ namespace Kumquat.Levels
         /// <summary>
         /// Pixel colours in the map image that decide which entity a cell spawns.
         /// </summary>
-        private Color robotColor = new Color((byte)0, (byte)255, (byte)255);
-        private Color gradColor = new Color((byte)255, (byte)128, (byte)0);
-        private Color playerColor = new Color((byte)0, (byte)255, (byte)0);
-        private Color exitColor = new Color((byte)255, (byte)0, (byte)0);
+        private Color robotColor = new Color(0, 255, 255);
+        private Color gradColor = new Color(255, 128, 0);
+        private Color playerColor = new Color(0, 255, 0);
+        private Color exitColor = new Color(255, 0, 0);
        
         private void makePlayer(Cell c)
         {

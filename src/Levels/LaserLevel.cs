@@ -34,11 +34,11 @@ namespace Kumquat.Levels
 
         private System.Random generator = new System.Random();
 
-        private Color laserRobotc = new Color((byte)0, (byte)0, (byte)255); //a blue cell is a pulse laser robot
-        private Color continuousLaserRobotc = new Color((byte)0, (byte)255, (byte)255); //a cyan cell is a continuous laser robot
-        private Color shovablec = new Color((byte)128, (byte)0, (byte) 128); //a purple cell is an item that can be shoved
-        private Color shovePosc = new Color((byte)255, (byte)255, (byte)0); //a yellow cell is a cell an item will be shoved to.
-        private Color gradColor = new Color((byte)64, (byte)128, (byte)0); //a greenish cell is a grad student
+        private Color laserRobotc = new Color(0, 0, 255); //a blue cell is a pulse laser robot
+        private Color continuousLaserRobotc = new Color(0, 255, 255); //a cyan cell is a continuous laser robot
+        private Color shovablec = new Color(128, 0, 128); //a purple cell is an item that can be shoved
+        private Color shovePosc = new Color(255, 255, 0); //a yellow cell is a cell an item will be shoved to.
+        private Color gradColor = new Color(64, 128, 0); //a greenish cell is a grad student
 
         private List<int> pulseLasers = new List<int>();
         private List<int> continuousLasers = new List<int>();
@@ -376,7 +376,7 @@ namespace Kumquat.Levels
         {
             // Alpha is forced to 255 so map pixel alpha never affects matching. The colours
             // compared against are all built with full alpha.
-            color.A = (byte)255;
+            color.A = 255;
 
             // Black and white cells return here and never reach the checkpoint loop. Every other
             // colour, checkpoint colours included, does reach it.
