@@ -127,8 +127,7 @@ namespace Kumquat
             // millisecond horizon.
             Vector2 targetFuturePos = target + (world.GetVelocity(this.target) * 32 / 1000);
 
-            Vector2 tempPos = new Vector2(pos.X, pos.Y);
-            Vector2 distToTarget = targetFuturePos - tempPos;
+            Vector2 distToTarget = targetFuturePos - pos;
 
             float dist = distToTarget.Length();
             // At zero distance Normalize yields NaN, but it is only used when dist exceeds

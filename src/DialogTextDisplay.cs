@@ -232,14 +232,12 @@ namespace Kumquat
 
 
             StringBuilder outString = new StringBuilder();
-            String readyToDisplay = "";
             foreach (String elem in withSectionHighlighted)
             {
                 outString.Append(elem);
             }
-            readyToDisplay = outString.ToString();
 
-            return readyToDisplay;
+            return outString.ToString();
 
         }
 

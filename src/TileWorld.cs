@@ -60,9 +60,7 @@ namespace Kumquat
 
         public void SetPosition(int entity, Microsoft.Xna.Framework.Vector2 pos)
         {
-            // The computed cell is never used. The position is not snapped to the grid.
-            Cell newCell = getCell(pos);
-            // Position does not have to be in the cell
+            // Position does not have to be on a grid cell
             DynamicBody db = dynamicEntities[entity];
             // The hit box is always rebuilt from the untranslated OrigBox, so it follows the
             // position without drift.
@@ -359,8 +357,7 @@ namespace Kumquat
             // Clear all the body's collision entries
             for (int i = 0; i < allEntities.Count; i++)
             {
-                var bd = allEntities[i];
-                bd.Collisions.Clear();
+                allEntities[i].Collisions.Clear();
             }
             Collisions.Clear();
 
@@ -539,9 +536,7 @@ namespace Kumquat
             // Clear the dynamic entities of every cell
             foreach (var cell in entitiesInCells)
             {
-                // CellList is a class, so clearing through the copy clears the shared list.
-                var cl = cell;
-                cl.dynamics.Clear();
+                cell.dynamics.Clear();
             }
             
             foreach (var i in dynamicEntitySet)

@@ -273,11 +273,10 @@ namespace Kumquat.Levels
                         }
                     }
                 }
-                var query = whackedEnts;
                 // Whacking the grad starts the current line again, with its speaker's avatar, on
                 // every frame the grad is in the whacked set; the next line waits its full second
                 // after it.
-                if (query.Contains(grad))
+                if (whackedEnts.Contains(grad))
                 {
                     Utils.StartDialogText(dialogs[currentDialog], currentDialog % 2 == 0 ? "Avatars/gradstudent" : "Avatars/dave");
                     nextDialog.reset();
