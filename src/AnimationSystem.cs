@@ -78,7 +78,7 @@ namespace Kumquat
             seq[Direction.Down] = new Dictionary<Animation, List<AnimationCell>>();
             seq[Direction.Down][Animation.Default] = new List<AnimationCell>();
             seq[Direction.Down][Animation.Walking] = new List<AnimationCell>();
-            seq[Direction.Down][Animation.Hitting] = new List<AnimationCell>(); ;
+            seq[Direction.Down][Animation.Hitting] = new List<AnimationCell>();
             seq[Direction.Left] = new Dictionary<Animation, List<AnimationCell>>();
             seq[Direction.Left][Animation.Default] = new List<AnimationCell>();
             seq[Direction.Left][Animation.Walking] = new List<AnimationCell>();

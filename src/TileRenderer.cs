@@ -31,7 +31,7 @@ namespace Kumquat {
                     // An empty rectangle marks a cell with nothing to draw; Render skips any
                     // height of zero.
                     tex_coords[x, y] = new Rectangle(0, 0, 0, 0);
-                    int ind = x + y * level_x; ;
+                    int ind = x + y * level_x;
                     Color col = colors[ind]; 
                     // Black cells and colours not in the mapping stay empty.
                     if (col != Color.Black && color_cell_mapping.ContainsKey(col)) {
