@@ -597,15 +597,6 @@ namespace Kumquat
             return (x >= 0 && y >= 0 && x < wallMap.GetLength(0) && y < wallMap.GetLength(1));
         }
 
-        private Cell getCell(Vector2 floatPosition)
-        {
-            // This rounds to the nearest cell, which is not how getCellsOccupiedBy floors.
-            // Truncation toward zero is off for coordinates below -0.5.
-            int x = (int)(floatPosition.X + .5f);
-            int y = (int)(floatPosition.Y + .5f);
-            return new Cell(x, y);
-        }
-
         private Vector2 getPos(Cell cell)
         {
             return new Vector2(cell.X, cell.Y);
